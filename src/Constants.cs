@@ -50,7 +50,8 @@ namespace AlohaSatelliteListener
 
         /// <summary>
         /// Returns the first machine-level variable that is set, checking TMPDIR, then TEMP, then
-        /// TMP. User-level and process-level values are ignored.
+        /// TMP. User-level and process-level values are ignored on Windows; elsewhere there is no
+        /// machine level, so the process's values are read.
         /// </summary>
         internal static string SystemTempDir()
         {
@@ -58,7 +59,9 @@ namespace AlohaSatelliteListener
                 var tempEnvVariableNames = new List<string>(new[]{ "TMPDIR", "TEMP", "TMP" });
                 Func<string, string> getEnvVariable = varName => {
                     try {
-                        return Environment.GetEnvironmentVariable(varName, EnvironmentVariableTarget.Machine);
+                        return Environment.OSVersion.Platform == PlatformID.Win32NT
+                            ? Environment.GetEnvironmentVariable(varName, EnvironmentVariableTarget.Machine)
+                            : Environment.GetEnvironmentVariable(varName);
                     } catch {
                         return null;
                     }

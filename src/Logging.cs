@@ -4,7 +4,7 @@ using System.IO;
 
 namespace AlohaSatelliteListener
 {
-    static class Logging
+    static class RollingFileLogging
     {
         /// <summary>
         /// Guards against configuring log4net twice. A second call would add another appender and

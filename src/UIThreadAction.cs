@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 namespace AlohaSatelliteListener
 {
+    internal delegate void ExceptionHandler(Exception ex);
+
     /// <summary>
     /// Pairs a queued action with the handler for any exception it throws.
     /// </summary>

@@ -7,6 +7,11 @@ namespace AlohaSatelliteListener.DBAdapters
 {
     internal class LogsAdapter : DatabaseAdapter, ILogsAdapter
     {
+        internal LogsAdapter(string dbPath) : base(dbPath) {}
+
+        public string DbPath { set { dbPath = value; } }
+        public bool LogsAllSql { set { } }
+
         public void InsertLog(string level, string content)
         {
             var parameters = new[]

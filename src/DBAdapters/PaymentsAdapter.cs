@@ -77,7 +77,7 @@ namespace AlohaSatelliteListener.DBAdapters
                     // payment_id and check_id are read as strings and parsed, so a non-numeric
                     // value throws here. Any NULL column also throws on its Get call.
                     payments.Add(new Payment() {
-                        Key = rdr.GetInt32(rdr.GetOrdinal("key")),
+                        Key = rdr.GetInt32(rdr.GetOrdinal("key")).ToString(),
                         PaymentId = int.Parse(rdr.GetString(rdr.GetOrdinal("payment_id"))),
                         CheckId = int.Parse(rdr.GetString(rdr.GetOrdinal("check_id"))),
                         BusinessDate = rdr.GetString(rdr.GetOrdinal("business_date")),

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System;
 
-namespace AlohaSatelliteListener.Clients.TerminalApi
+namespace AlohaSatelliteListener.Utilities
 {
     /// <summary>
     /// Writes a TicketId as its ExternalId string alone and reads a JSON string back into a
@@ -26,6 +26,10 @@ namespace AlohaSatelliteListener.Clients.TerminalApi
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) => new TicketId((string)reader.Value);
     }
 
+}
+
+namespace AlohaSatelliteListener.Clients.TerminalApi
+{
     /// <summary>
     /// Reads backend flags that may arrive as JSON booleans, numbers or strings.
     /// </summary>

@@ -1,0 +1,6 @@
+namespace AlohaSatelliteListener.Properties
+{
+    internal sealed class Settings
+    {
+    }
+}
