@@ -51,6 +51,9 @@ namespace PosHost
 
         public Host(Pos pos)
         {
+            // Mono's thread pool grows slowly; the plug-in ships each log line from a pool thread
+            // with a blocking request, which would starve its other requests.
+            ThreadPool.SetMinThreads(64, 64);
             Pos = pos;
             Plugin = new ActivityHandler(
                 clients: new StandInClients(pos),
