@@ -34,7 +34,8 @@ namespace AlohaSatelliteListener.Tests
                 Assert.Contains("DOB from aloha.ini: 20261214", Log());
                 host.Command("tender 1 10 12.50 1.00");
                 TestHost.WaitUntil(() => TestHost.Payments().Any(p => p.RequestedAmount == 1250 && p.RequestedTip == 100));
-                TestHost.WaitUntil(() => File.ReadAllText(Environment.GetEnvironmentVariable("BACKEND_LOGS"))
+                var shipped = Environment.GetEnvironmentVariable("BACKEND_LOGS");
+                TestHost.WaitUntil(() => File.Exists(shipped) && File.ReadAllText(shipped)
                     .Contains("[terminal 1][INFO] [FOH term 1][AlohaSatelliteListener.ActivityHandler] \tTerminal-Initiated Payments loading OK"));
             }
         }
