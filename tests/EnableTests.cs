@@ -4,6 +4,9 @@ using System.Linq;
 using System.Threading;
 using AlohaSatelliteListener.PosStrategy;
 using AlohaSatelliteListener.Services;
+using AlohaSatelliteListener.Services.TerminalApi;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace AlohaSatelliteListener.Tests
@@ -82,6 +85,32 @@ namespace AlohaSatelliteListener.Tests
                 Assert.Contains("Declined payment item ID: null ... FAIL", Log());
                 Assert.Contains("Terminal-Initiated Payments loading FAIL", Log());
             }
+            using (var host = TestHost.Start())
+            {
+                host.Fire(() => { host.Plugin.InitializeIntegration("", "terminal", "secret", TestHost.Api.GetConfig()); return 0; });
+                Assert.False(TestHost.PaymentsEnabled(host));
+                Assert.Contains("Backend Hostname: null or empty ... FAIL", Log());
+            }
+        }
+
+        [Fact]
+        public void HeartbeatRetriesNetworkFailuresUpToTheCount()
+        {
+            var listener = new TcpListener(IPAddress.Parse("127.0.0.2"), 4461);
+            listener.Start();
+            var connections = 0;
+            new Thread(() =>
+            {
+                try { while (true) { listener.AcceptTcpClient().Close(); Interlocked.Increment(ref connections); } }
+                catch (SocketException) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                var heartbeat = new TerminalApiHeartbeatService { BackendHost = "127.0.0.2", Username = "terminal", Password = "secret" };
+                Assert.False(heartbeat.Heartbeat(3));
+                Assert.Equal(3, connections);
+            }
+            finally { listener.Stop(); }
         }
 
         [Fact]
