@@ -136,7 +136,7 @@ namespace AlohaSatelliteListener.Tests
                 finally
                 {
                     Environment.SetEnvironmentVariable("SELLEMEX_TERMINAL_API_HOST", null);
-                    typeof(Constants).GetField("customTerminalApiHost", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+                    TestHost.Constant("customTerminalApiHost", null);
                 }
                 host.Command("fileserverdown");
                 Assert.False(TestHost.PaymentsEnabled(host));

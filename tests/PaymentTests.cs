@@ -12,14 +12,6 @@ namespace AlohaSatelliteListener.Tests
     /// <summary>Payment request, approval applied, decline and error, timeouts, focus and locks.</summary>
     public class PaymentTests
     {
-        private static Payment Tender(Host host, string command)
-        {
-            var id = int.Parse(host.Command(command).Split(' ')[1]);
-            Payment found = null;
-            TestHost.WaitUntil(() => (found = TestHost.Payments().FirstOrDefault(p => p.PaymentId == id)) != null);
-            return found;
-        }
-
         private static Payment WaitFor(string key, PmtStatus status)
         {
             Payment found = null;
@@ -29,7 +21,7 @@ namespace AlohaSatelliteListener.Tests
 
         private static bool Locked(Host host, int table)
         {
-            var tables = TestHost.Field<IPosStrategy>(host.Plugin, "strategy").GetType().GetField("lockedTables", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TestHost.Field<IPosStrategy>(host.Plugin, "strategy"));
+            var tables = TestHost.Field<object>(TestHost.Field<IPosStrategy>(host.Plugin, "strategy"), "lockedTables");
             return (bool)tables.GetType().GetMethod("Contains", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tables, new object[] { table });
         }
 
@@ -38,7 +30,7 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled())
             {
-                var pmt = Tender(host, "tender 1 10 12.50 1.00 7");
+                var pmt = TestHost.Tender(host, "tender 1 10 12.50 1.00 7");
                 Assert.Equal(PmtStatus.NEW, pmt.Status);
                 Assert.Equal((1250, 100, 1, 12, 7, 1, "20261214", "Visa (12)"),
                     (pmt.RequestedAmount, pmt.RequestedTip, pmt.CheckId, pmt.TableId, pmt.EmployeeId, pmt.TermId, pmt.BusinessDate, pmt.DisplayId));
@@ -47,7 +39,7 @@ namespace AlohaSatelliteListener.Tests
 
                 host.Command("tender 1 1 5.00");
                 var bar = host.Pos.OpenCheck(30, 4.00);
-                Assert.Equal("Visa (A)", Tender(host, $"tender {bar.Id} 10 4.00").DisplayId);
+                Assert.Equal("Visa (A)", TestHost.Tender(host, $"tender {bar.Id} 10 4.00").DisplayId);
                 Assert.Equal(2, TestHost.Payments().Count);
             }
         }
@@ -57,20 +49,19 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled())
             {
-                var first = Tender(host, "tender 1 10 5.00");
-                var second = Tender(host, "tender 1 11 2.00");
+                var first = TestHost.Tender(host, "tender 1 10 5.00");
+                var second = TestHost.Tender(host, "tender 1 11 2.00");
                 Assert.Equal((PmtStatus.COMPLETED_ERROR, Constants.CHECK_HAS_PAYMENT_IN_FLIGHT_ERROR), (second.Status, second.ErrorMessage));
                 Assert.Single(host.Pos.Do(() => host.Pos.Check(1).Payments));
 
-                var resend = typeof(Constants).GetField("ovCancelAndResend", BindingFlags.NonPublic | BindingFlags.Static);
-                resend.SetValue(null, true);
+                TestHost.Constant("ovCancelAndResend", true);
                 try
                 {
-                    var third = Tender(host, "tender 1 11 3.00");
+                    var third = TestHost.Tender(host, "tender 1 11 3.00");
                     Assert.Equal(PmtStatus.NEW, third.Status);
                     Assert.Equal(PmtStatus.COMPLETED_ERROR, TestHost.Payments().Single(p => p.Key == first.Key).Status);
                 }
-                finally { resend.SetValue(null, null); }
+                finally { TestHost.Constant("ovCancelAndResend", null); }
             }
         }
 
@@ -79,7 +70,7 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled())
             {
-                var pmt = Tender(host, "tender 1 10 5.00");
+                var pmt = TestHost.Tender(host, "tender 1 10 5.00");
                 TestHost.Play(pmt.Key, "status", "APPROVED", "approved_amount", "500", "approved_tip", "75");
                 WaitFor(pmt.Key, PmtStatus.COMPLETED);
                 var onCheck = host.Pos.Do(() => host.Pos.Payment(1, pmt.PaymentId));
@@ -87,7 +78,7 @@ namespace AlohaSatelliteListener.Tests
                 Assert.False(host.Pos.Do(() => host.Pos.Check(1).Closed));
 
                 // Another tender on the check: a new payment replaces it and the backend gets its id.
-                var second = Tender(host, "tender 1 10 7.50");
+                var second = TestHost.Tender(host, "tender 1 10 7.50");
                 host.Pos.Do(() => host.Pos.Payment(1, second.PaymentId).TenderId = 11);
                 TestHost.Play(second.Key, "status", "APPROVED", "approved_amount", "750", "approved_tip", "0");
                 var done = WaitFor(second.Key, PmtStatus.COMPLETED);
@@ -104,7 +95,7 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled(tableService))
             {
-                var pmt = Tender(host, "tender 1 10 12.50");
+                var pmt = TestHost.Tender(host, "tender 1 10 12.50");
                 host.Command("lock 12");
                 var other = host.Pos.OpenCheck(1, 3.00);
                 TestHost.Play(pmt.Key, "status", "APPROVED", "approved_amount", "1250", "approved_tip", "0");
@@ -122,16 +113,16 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled())
             {
-                var gone = Tender(host, "tender 1 10 5.00");
+                var gone = TestHost.Tender(host, "tender 1 10 5.00");
                 host.Pos.Do(() => host.Pos.Check(1).Payments.Clear());
                 TestHost.Play(gone.Key, "status", "APPROVED", "approved_amount", "9900", "approved_tip", "0");
                 Assert.Equal(Constants.PAYMENT_NOT_FOUND_ERROR, WaitFor(gone.Key, PmtStatus.COMPLETED_ERROR).ErrorMessage);
 
-                var tooMuch = Tender(host, "tender 1 10 5.00");
+                var tooMuch = TestHost.Tender(host, "tender 1 10 5.00");
                 TestHost.Play(tooMuch.Key, "status", "APPROVED", "approved_amount", "9900", "approved_tip", "0");
                 Assert.Equal(Constants.CHECK_PAID_ERROR, WaitFor(tooMuch.Key, PmtStatus.COMPLETED_ERROR).ErrorMessage);
 
-                var closed = Tender(host, "tender 1 10 5.00");
+                var closed = TestHost.Tender(host, "tender 1 10 5.00");
                 host.Pos.Do(() => host.Pos.Check(1).Closed = true);
                 TestHost.Play(closed.Key, "status", "APPROVED", "approved_amount", "9900", "approved_tip", "0");
                 Assert.Equal(Constants.CHECK_CLOSED_ERROR, WaitFor(closed.Key, PmtStatus.COMPLETED_ERROR).ErrorMessage);
@@ -143,14 +134,14 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled())
             {
-                var declined = Tender(host, "tender 1 10 5.00");
+                var declined = TestHost.Tender(host, "tender 1 10 5.00");
                 TestHost.Play(declined.Key, "status", "NOT_APPROVED", "error_message", "CARD DECLINED");
                 WaitFor(declined.Key, PmtStatus.COMPLETED_NOT_APPROVED);
                 TestHost.WaitUntil(() => host.Pos.Do(() => host.Pos.Check(1).Payments.Count == 0));
                 var item = host.Pos.Do(() => host.Pos.Check(1).Entries.Last());
                 Assert.Equal((901, "CARD DECLINED", true), (item.ItemId, item.Message, item.Ordered));
 
-                var errored = Tender(host, "tender 1 10 5.00");
+                var errored = TestHost.Tender(host, "tender 1 10 5.00");
                 TestHost.Play(errored.Key, "status", "INTERNAL_ERROR");
                 WaitFor(errored.Key, PmtStatus.COMPLETED_ERROR);
                 TestHost.WaitUntil(() => host.Pos.Do(() => host.Pos.Check(1).Payments.Count == 0));
@@ -162,8 +153,8 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled())
             {
-                var stale = Tender(host, "tender 1 10 5.00");
-                var queued = Tender(host, $"tender {host.Pos.OpenCheck(1, 3.00).Id} 11 1.00");
+                var stale = TestHost.Tender(host, "tender 1 10 5.00");
+                var queued = TestHost.Tender(host, $"tender {host.Pos.OpenCheck(1, 3.00).Id} 11 1.00");
                 TestHost.Play(queued.Key, "status", "APPROVED_QUEUED");
                 Thread.Sleep(2500);
                 TestHost.Play(stale.Key, "status", "NEW");
@@ -193,13 +184,13 @@ namespace AlohaSatelliteListener.Tests
                 host.Command("unlock 12");
                 Assert.False(Locked(host, 12));
 
-                Tender(host, "tender 1 10 12.50");
+                TestHost.Tender(host, "tender 1 10 12.50");
                 var refreshes = host.Pos.Refreshes;
                 host.Command("custom omnivore-check-focus");
                 Assert.Equal(refreshes, host.Pos.Refreshes);
 
                 var partial = host.Pos.OpenCheck(1, 20.00);
-                Tender(host, $"tender {partial.Id} 10 5.00");
+                TestHost.Tender(host, $"tender {partial.Id} 10 5.00");
                 refreshes = host.Pos.Refreshes;
                 host.Command("custom other-name");
                 host.Command("custom omnivore-check-focus");

@@ -25,14 +25,6 @@ namespace AlohaSatelliteListener.Tests
 
         private static void Press(string name) => Screen.Invoke(new Action(() => ((Button)Find(Screen, name)).PerformClick()));
 
-        private static Payment Tender(Host host, string command)
-        {
-            var id = int.Parse(host.Command(command).Split(' ')[1]);
-            Payment found = null;
-            TestHost.WaitUntil(() => (found = TestHost.Payments().FirstOrDefault(p => p.PaymentId == id && p.RequestedAmount > 0)) != null);
-            return found;
-        }
-
         private static Payment[] Requests(int amount) => TestHost.Payments().Where(p => p.RequestedAmount == amount).ToArray();
 
         [Fact]
@@ -40,7 +32,7 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled())
             {
-                var pmt = Tender(host, "tender 1 10 12.50 1.00");
+                var pmt = TestHost.Tender(host, "tender 1 10 12.50 1.00");
                 TestHost.WaitUntil(() => Screen.IsVisible() && Text("lblStatusMessage") == "Sending");
                 Assert.Equal(("Visa (12)", "$13.50", ""), (Text("lblCheckId"), Text("lblAmount"), Text("lblTip")));
                 Assert.Equal(Color.PaleTurquoise, On(Screen, () => Find(Screen, "lblStatusMessage").BackColor));
@@ -62,7 +54,7 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled())
             {
-                var pmt = Tender(host, "tender 1 10 12.50");
+                var pmt = TestHost.Tender(host, "tender 1 10 12.50");
                 TestHost.Play(pmt.Key, "status", "WEBHOOK_SENT");
                 TestHost.WaitUntil(() => Shown("btnCancel"));
                 Press("btnCancel");
@@ -83,7 +75,7 @@ namespace AlohaSatelliteListener.Tests
         {
             using (var host = TestHost.Enabled())
             {
-                var pmt = Tender(host, "tender 1 10 12.50");
+                var pmt = TestHost.Tender(host, "tender 1 10 12.50");
                 TestHost.Play(pmt.Key, "status", "WEBHOOK_SENT", "error_message", "PRINT_ERROR: Printer jammed");
                 TestHost.WaitUntil(() => Shown("lblError") && Shown("btnPrint") && Shown("btnClose"));
                 Assert.Equal("PRINT_ERROR: Printer jammed", Text("lblError"));
@@ -104,16 +96,15 @@ namespace AlohaSatelliteListener.Tests
         [Fact]
         public void OverlayListsPaymentsNewestFirstInStatusColours()
         {
-            var single = typeof(Constants).GetField("ovSinglePayment", BindingFlags.NonPublic | BindingFlags.Static);
-            single.SetValue(null, false);
+            TestHost.Constant("ovSinglePayment", false);
             try
             {
                 using (var host = TestHost.Enabled())
                 {
-                    var first = Tender(host, "tender 1 10 12.50 1.00");
-                    var second = Tender(host, $"tender {host.Pos.OpenCheck(1, 8.00).Id} 11 8.00");
-                    var third = Tender(host, $"tender {host.Pos.OpenCheck(30, 4.00).Id} 10 4.00");
-                    var fourth = Tender(host, $"tender {host.Pos.OpenCheck(30, 2.00).Id} 10 2.00");
+                    var first = TestHost.Tender(host, "tender 1 10 12.50 1.00");
+                    var second = TestHost.Tender(host, $"tender {host.Pos.OpenCheck(1, 8.00).Id} 11 8.00");
+                    var third = TestHost.Tender(host, $"tender {host.Pos.OpenCheck(30, 4.00).Id} 10 4.00");
+                    var fourth = TestHost.Tender(host, $"tender {host.Pos.OpenCheck(30, 2.00).Id} 10 2.00");
                     TestHost.Play(third.Key, "status", "NOT_APPROVED", "error_message", "DECLINED");
                     var overlay = Overlay.GetOverlay(0, 0, 0, 0, 0);
                     Func<string[][]> rows = () => On(overlay, () => overlay.dGrid.Rows.Cast<DataGridViewRow>()
@@ -130,7 +121,7 @@ namespace AlohaSatelliteListener.Tests
                     TestHost.WaitUntil(() => !On(overlay, () => overlay.Visible));
                 }
             }
-            finally { single.SetValue(null, null); }
+            finally { TestHost.Constant("ovSinglePayment", null); }
         }
     }
 }

@@ -46,6 +46,19 @@ namespace AlohaSatelliteListener.Tests
             return new Host(Pos.Seeded(tableService));
         }
 
+        /// <summary>Tenders on the host and returns the payment once the backend holds it.</summary>
+        internal static Payment Tender(Host host, string command)
+        {
+            var id = int.Parse(host.Command(command).Split(' ')[1]);
+            Payment found = null;
+            WaitUntil(() => (found = Payments().FirstOrDefault(p => p.PaymentId == id && p.RequestedAmount > 0)) != null);
+            return found;
+        }
+
+        /// <summary>Sets a setting that Constants reads once per process; null makes it read again.</summary>
+        internal static void Constant(string name, object value) =>
+            typeof(Constants).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+
         internal static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 

@@ -111,7 +111,7 @@ namespace PosHost
                 case "fileserverdown": return Fire(() => { Plugin.FileServerDown(); return "file server down"; });
                 case "login": return Fire(() => { Plugin.LogIn(Int(1), string.Join(" ", words.Skip(2))); return "logged in " + words[1]; });
                 case "open":
-                    var check = Pos.OpenCheck(Int(1), words.Skip(2).Select((w, i) => Money(i + 2)).ToArray());
+                    var check = Pos.OpenCheck(Int(1), Enumerable.Range(2, words.Length - 2).Select(Money).ToArray());
                     return $"check {check.Id} on table {check.TableId}";
                 case "tender":
                     // The tender goes on the check first; then the host tells the plug-in.
