@@ -33,7 +33,7 @@ namespace AlohaSatelliteListener.Tests
             using (var host = TestHost.Enabled())
             {
                 var pmt = TestHost.Tender(host, "tender 1 10 12.50 1.00");
-                TestHost.WaitUntil(() => Screen.IsVisible() && Text("lblStatusMessage") == "Sending");
+                TestHost.WaitUntil(() => Screen.IsVisible() && On(Screen, () => Screen.CurrentPayment?.Key) == pmt.Key && Text("lblStatusMessage") == "Sending");
                 Assert.Equal(("Visa (12)", "$13.50", ""), (Text("lblCheckId"), Text("lblAmount"), Text("lblTip")));
                 Assert.Equal(Color.PaleTurquoise, On(Screen, () => Find(Screen, "lblStatusMessage").BackColor));
 

@@ -42,6 +42,9 @@ namespace AlohaSatelliteListener.Tests
         internal static Host Start(bool tableService = false)
         {
             SetUp();
+            // A new host process starts with log4net not yet set up.
+            typeof(Logging.Logging).GetField("hasBeenSetUp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            log4net.LogManager.GetRepository(typeof(ActivityHandler).Assembly).ResetConfiguration();
             foreach (var p in Payments()) Api.DeletePayment(p.Key);
             return new Host(Pos.Seeded(tableService));
         }
