@@ -102,7 +102,7 @@ app.MapPost("/terminals/payments", async (HttpRequest r) =>
     });
 });
 
-// The plug-in sends status, error_message and omnivore_payment_id; whoever plays the card
+// The plug-in sends status, error_message and sellemex_payment_id; whoever plays the card
 // terminal also sends approved_amount and approved_tip.
 app.MapMethods("/terminals/payments/{key}", new[] { "PATCH" }, async (string key, HttpRequest r) =>
 {
@@ -113,7 +113,7 @@ app.MapMethods("/terminals/payments/{key}", new[] { "PATCH" }, async (string key
         if (payment == null) return Results.NotFound();
         if (body["status"] != null) payment["status"] = Text(body["status"]);
         if (body["error_message"] != null) payment["error_message"] = Text(body["error_message"]);
-        if (body["omnivore_payment_id"] != null) payment["sellemex_payment_id"] = Number(body["omnivore_payment_id"]);
+        if (body["sellemex_payment_id"] != null) payment["sellemex_payment_id"] = Number(body["sellemex_payment_id"]);
         if (body["approved_amount"] != null) payment["approved_amount"] = Number(body["approved_amount"]);
         if (body["approved_tip"] != null) payment["approved_tip"] = Number(body["approved_tip"]);
         payment["modified_at"] = Now();

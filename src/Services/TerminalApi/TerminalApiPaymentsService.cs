@@ -109,7 +109,7 @@ namespace AlohaSatelliteListener.Services.TerminalApi
             // The id is sent as a decimal string, so 42 becomes "42".
             var updatePaymentIdRequest = new Dictionary<string, string>()
             {
-                { "omnivore_payment_id", paymentId.ToString() }
+                { "sellemex_payment_id", paymentId.ToString() }
             };
 
             var terminalApiClient = new TerminalApiClient(BackendHost, Username, Password, Constants.HttpTimeout);
