@@ -540,26 +540,26 @@ namespace AlohaSatelliteListener
                         {
                             // A payment still NEW after FohWorkTimeout seconds never got a backend
                             // response. It is closed out as COMPLETED_ERROR, and its placeholder
-                            // is removed only if it is still on an open check.
+                            // is removed, on the clock-tick thread, only if it is still on an open check.
                             if (isExpired(pmt, workTimeoutS * 1000))
                             {
                                 paymentsService.UpdatePaymentStatus(pmt.Key, Payment.PmtStatus.COMPLETED_ERROR);
-                                if (paymentIsOnOpenCheck(pmt))  // is this virtual payment on check we're trying to pay?
-                                {
-                                    uiThreadActions.Enqueue(
-                                        action: () =>
+                                uiThreadActions.Enqueue(
+                                    action: () =>
+                                    {
+                                        if (paymentIsOnOpenCheck(pmt))  // is this virtual payment on check we're trying to pay?
                                         {
                                             using (strategy.ReturnToCheckWhenDone(currentCheckId(), config.NewOrderScreenId))
                                             {
                                                 clients.IberFuncs<IIberFuncs4>().DeletePayment(pmt.TermId, pmt.CheckId, pmt.PaymentId);
                                                 logger.InfoFormat("Deleted timed out new payment from check {0}.", pmt);
                                             }
-                                        },
-                                        exceptionHandler: uiThreadActionExceptionHandler
-                                    );
+                                        }
+                                    },
+                                    exceptionHandler: uiThreadActionExceptionHandler
+                                );
 
-                                    logger.DebugFormat("Enqueued UI thread action `DeletePayment` for {0}", pmt);
-                                }
+                                logger.DebugFormat("Enqueued UI thread action `DeletePayment` for {0}", pmt);
                             }
                         }
                         // Completed error, completed or completed not approved all mean that callbacks managed state in the

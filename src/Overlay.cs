@@ -28,6 +28,7 @@ namespace AlohaSatelliteListener {
         {
             var logger = log4net.LogManager.GetLogger(typeof(Overlay));
             if (instance == null) {
+                var failed = false;
                 try {
                     // WinForms needs an STA thread with its own message loop. As a background
                     // thread it does not keep the process alive.
@@ -43,6 +44,7 @@ namespace AlohaSatelliteListener {
                                 Application.Run(instance);
                             } catch (Exception ex) {
                                 logger.Error("Exception in overlay application run thread", ex);   
+                                failed = true;
                             }
                         });
                     thread.SetApartmentState(ApartmentState.STA);
@@ -50,10 +52,11 @@ namespace AlohaSatelliteListener {
                     thread.Start();
                 } catch (Exception ex) {
                     logger.Error("Exception in GetOverlay", ex);
+                    failed = true;
                 }
-                // Busy-waits until the form exists. If the constructor throws, instance stays null
-                // and this loop never ends.
-                while (instance == null) {
+                // Busy-waits until the form exists. If the constructor or the thread start throws,
+                // the wait ends and null is returned.
+                while (instance == null && !failed) {
                     Thread.Sleep(5);
                 }
             }

@@ -82,12 +82,13 @@ namespace AlohaSatelliteListener
 
         /// <summary>
         /// Starts the overlay thread on the first call, then blocks every caller until that thread
-        /// has assigned instance. Because instance is assigned before Application.Run, the returned
-        /// form may not have a window handle yet.
+        /// has assigned instance; if the thread fails first, it returns null. Because instance is
+        /// assigned before Application.Run, the returned form may not have a window handle yet.
         /// </summary>
         internal static PaymentScreen GetPaymentScreen()
         {
             var logger = LogManager.GetLogger(typeof(PaymentScreen));
+            var failed = false;
 
             if (instance == null)
             {
@@ -108,6 +109,7 @@ namespace AlohaSatelliteListener
                             catch(Exception ex)
                             {
                                 logger.Error("Exception in overlay application run thread", ex);
+                                failed = true;
                             }
                             
                         }
@@ -122,9 +124,10 @@ namespace AlohaSatelliteListener
                 catch (Exception ex)
                 {
                     logger.Error("Exception in GetOverlay", ex);
+                    failed = true;
                 }
             }
-            while(instance == null)
+            while(instance == null && !failed)
             {
                 Thread.Sleep(5);
             }

@@ -54,5 +54,12 @@ namespace AlohaSatelliteListener.Tests
             Assert.Equal("20261214-20007", (string)json["sellemex_ticket_id"]);
             Assert.Equal("NEW", (string)json["status"]);
         }
+
+        [Fact]
+        public void ConfigAdapterFallsBackToDefaultsWhenItsDatabaseIsMissing()
+        {
+            var config = new DBAdapters.ConfigAdapter(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".db"));
+            Assert.Equal((-1, 1), (config.GetDeclineItemId(), config.GetNewOrderScreenId()));
+        }
     }
 }

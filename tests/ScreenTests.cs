@@ -120,6 +120,12 @@ namespace AlohaSatelliteListener.Tests
                     foreach (var p in TestHost.Payments()) TestHost.Api.DeletePayment(p.Key);
                     TestHost.WaitUntil(() => !On(overlay, () => overlay.Visible));
                 }
+                // A form that cannot be built (a zero-width id column) ends the wait with no overlay.
+                var instance = typeof(Overlay).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+                var built = instance.GetValue(null);
+                instance.SetValue(null, null);
+                try { Assert.True(System.Threading.Tasks.Task.Run(() => Overlay.GetOverlay(0, 0, 0, 0, 0)).Wait(10000)); }
+                finally { instance.SetValue(null, built); }
             }
             finally { TestHost.Constant("ovSinglePayment", null); }
         }

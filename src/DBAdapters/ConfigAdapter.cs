@@ -93,14 +93,12 @@ namespace AlohaSatelliteListener.DBAdapters
 		{
 			if (!declineItemId.HasValue)
 			{
-				// Held outside the try, so if GetAllConfig returned null the lookup throws out of
-				// this method instead of falling back to -1.
-				IDictionary<string, string> allValues = GetAllConfig();
-
-				string declineItemIdStr = "";
-				allValues.TryGetValue(FOH_DECLINE_ITEM_ID, out declineItemIdStr);
 				try
 				{
+					IDictionary<string, string> allValues = GetAllConfig();
+
+					string declineItemIdStr = "";
+					allValues.TryGetValue(FOH_DECLINE_ITEM_ID, out declineItemIdStr);
 					// A missing key gives a null string, and Int32.Parse throws on null, so an
 					// absent setting takes the same path as a malformed one.
 					declineItemId = Int32.Parse(declineItemIdStr);
@@ -118,14 +116,12 @@ namespace AlohaSatelliteListener.DBAdapters
 		{
 			if (!newOrderScreenId.HasValue)
 			{
-				// Held outside the try, so a null result from GetAllConfig reaches the caller as
-				// an exception instead of the default of 1.
-				IDictionary<string, string> allValues = GetAllConfig();
-
-				string newOrderScreenIdStr = "";
-				allValues.TryGetValue(FOH_NEW_ORDER_SCREEN_ID, out newOrderScreenIdStr);
 				try
 				{
+					IDictionary<string, string> allValues = GetAllConfig();
+
+					string newOrderScreenIdStr = "";
+					allValues.TryGetValue(FOH_NEW_ORDER_SCREEN_ID, out newOrderScreenIdStr);
 					newOrderScreenId = Int32.Parse(newOrderScreenIdStr);
 				}
 				catch (Exception ex)
