@@ -808,7 +808,7 @@ namespace AlohaSatelliteListener
                             ),
                         new ConfigCheck("PosStrategy",
                                 () => strategy != null,
-                                strategy.GetType().Name,
+                                strategy?.GetType().Name,
                                 "could not determine QS vs TS ... FAIL"),
                         new ConfigCheck("Terminal ID from %TERM%",
                                 () => Constants.MyTermId != -1,

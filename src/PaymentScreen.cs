@@ -354,8 +354,7 @@ namespace AlohaSatelliteListener
             else if (payment.Status == Models.Payment.PmtStatus.APPROVED && 
                 (payment.RequestedAmount < payment.ApprovedAmount || payment.RequestedTip < payment.ApprovedTip))
             {
-                lblStatusMessage.ForeColor = warningStyle.ForegroundColor;
-                lblStatusMessage.BackColor = warningStyle.BackgroundColor;
+                statusDisplay.StatusStyle = warningStyle;
             }
             else if(statusDisplay.StatusStyle == errorStyle && !string.IsNullOrEmpty(payment.ErrorMessage))
             {

@@ -92,7 +92,17 @@ namespace AlohaSatelliteListener.DBAdapters
             var command = connection.CreateCommand();
             command.CommandText = commandString;
             command.Parameters.AddRange(parameters);
-            return command.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+            try
+            {
+                return command.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                // No reader owns the connection yet, so it is closed here.
+                command.Dispose();
+                connection.Dispose();
+                throw;
+            }
         }
     }
 }

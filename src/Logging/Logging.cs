@@ -15,7 +15,7 @@ namespace AlohaSatelliteListener.Logging
     {
         private static bool hasBeenSetUp = false;
         private static object hasBeenSetUpLock = new object();
-        private bool lastSetUpDebug;
+        private static bool lastSetUpDebug;
 
         private void SetLogLevel(Level loglevel)
         {
