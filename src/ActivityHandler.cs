@@ -540,7 +540,8 @@ namespace AlohaSatelliteListener
                         {
                             // A payment still NEW after FohWorkTimeout seconds never got a backend
                             // response. It is closed out as COMPLETED_ERROR, and its placeholder
-                            // is removed, on the clock-tick thread, only if it is still on an open check.
+                            // is removed on the clock-tick thread, only if it is still on an open
+                            // check.
                             if (isExpired(pmt, workTimeoutS * 1000))
                             {
                                 paymentsService.UpdatePaymentStatus(pmt.Key, Payment.PmtStatus.COMPLETED_ERROR);
