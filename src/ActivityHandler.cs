@@ -878,7 +878,7 @@ namespace AlohaSatelliteListener
                     {
                         var paymentScreen = PaymentScreen.GetPaymentScreen();
 
-                        poller.PaymentsAdapter = paymentsService;
+                        poller.PaymentsService = paymentsService;
                         // Each poll notifies the payment screen or overlay first, then
                         // onPaymentsPolled. Both receive the same poll result.
                         poller.PaymentsPolledHandlers = new List<EventHandler<PaymentsPolledArgs>>
@@ -892,7 +892,7 @@ namespace AlohaSatelliteListener
                         // Initialize the overlay with the configured position + dimensions
                         var overlay = Overlay.GetOverlay(config.OverlayX, config.OverlayY, config.OverlayWidth, config.OverlayHeight, config.OverlayIdWidth);
 
-                        poller.PaymentsAdapter = paymentsService;
+                        poller.PaymentsService = paymentsService;
                         poller.PaymentsPolledHandlers = new List<EventHandler<PaymentsPolledArgs>>
                         {
                             overlay.OnPaymentsPolled,

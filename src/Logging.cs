@@ -24,8 +24,8 @@ namespace AlohaSatelliteListener
                 // The appender cannot create its file unless the directory exists.
                 Directory.CreateDirectory(sellemexDir);
             }
-            var ployout = new log4net.Layout.PatternLayout("[%date][%logger][%-5level] %message%newline%exception");
-            ployout.ActivateOptions();
+            var layout = new log4net.Layout.PatternLayout("[%date][%logger][%-5level] %message%newline%exception");
+            layout.ActivateOptions();
             // One file per terminal, so terminals sharing a directory do not write to the same
             // log. Files roll at 1MB and keep 10 backups, which caps disk use near 11MB per
             // terminal.
@@ -36,7 +36,7 @@ namespace AlohaSatelliteListener
                 RollingStyle = log4net.Appender.RollingFileAppender.RollingMode.Size,
                 MaximumFileSize = "1MB",
                 MaxSizeRollBackups = 10,
-                Layout = ployout,
+                Layout = layout,
             };
             
             // Options must be activated before the appender is handed to the configurator, or the

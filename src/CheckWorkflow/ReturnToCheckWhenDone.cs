@@ -79,13 +79,13 @@ namespace AlohaSatelliteListener.CheckWorkflow
 
                     // Luckily we've had occasion to recall a non-new order with SwitchAndDisplayFOHScreen() so let's just
                     // do this using interface 22 as a fallback.
-                    var iberFunctsClient22 = iberFuncsClient as IIberFuncs22;
+                    var iberFuncsClient22 = iberFuncsClient as IIberFuncs22;
                     // SwitchAndDisplayFOHScreen is only on the newer interface. When the client
                     // does not implement it, this path logs and leaves focus where it is.
-                    if (iberFunctsClient22 != null)
+                    if (iberFuncsClient22 != null)
                     {
                         // Opens the given table on the screen passed to the constructor.
-                        iberFunctsClient22.SwitchAndDisplayFOHScreen(Constants.MyTermId, returnToThisTableId, newTableScreenId);
+                        iberFuncsClient22.SwitchAndDisplayFOHScreen(Constants.MyTermId, returnToThisTableId, newTableScreenId);
                     }
                     else
                     {

@@ -272,10 +272,10 @@ namespace AlohaSatelliteListener.DBAdapters
 				try
 				{
 					IDictionary<string, string> allValues = GetAllConfig();
-					string timeoutStr = "";
-					allValues.TryGetValue(OVERLAY_X_CONFIG_KEY, out timeoutStr);
+					string overlayXStr = "";
+					allValues.TryGetValue(OVERLAY_X_CONFIG_KEY, out overlayXStr);
 
-					overlayX = int.Parse(timeoutStr);
+					overlayX = int.Parse(overlayXStr);
 				}
 				catch (Exception ex)
 				{
@@ -295,10 +295,10 @@ namespace AlohaSatelliteListener.DBAdapters
 				try
 				{
 					IDictionary<string, string> allValues = GetAllConfig();
-					string timeoutStr = "";
-					allValues.TryGetValue(OVERLAY_Y_CONFIG_KEY, out timeoutStr);
+					string overlayYStr = "";
+					allValues.TryGetValue(OVERLAY_Y_CONFIG_KEY, out overlayYStr);
 
-					overlayY = int.Parse(timeoutStr);
+					overlayY = int.Parse(overlayYStr);
 				}
 				catch (Exception ex)
 				{
@@ -316,10 +316,10 @@ namespace AlohaSatelliteListener.DBAdapters
 				try
 				{
 					IDictionary<string, string> allValues = GetAllConfig();
-					string timeoutStr = "";
-					allValues.TryGetValue(OVERLAY_HEIGHT_CONFIG_KEY, out timeoutStr);
+					string overlayHeightStr = "";
+					allValues.TryGetValue(OVERLAY_HEIGHT_CONFIG_KEY, out overlayHeightStr);
 
-					overlayHeight = int.Parse(timeoutStr);
+					overlayHeight = int.Parse(overlayHeightStr);
 				}
 				catch (Exception ex)
 				{
@@ -339,10 +339,10 @@ namespace AlohaSatelliteListener.DBAdapters
 				try
 				{
 					IDictionary<string, string> allValues = GetAllConfig();
-					string timeoutStr = "";
-					allValues.TryGetValue(OVERLAY_WIDTH_CONFIG_KEY, out timeoutStr);
+					string overlayWidthStr = "";
+					allValues.TryGetValue(OVERLAY_WIDTH_CONFIG_KEY, out overlayWidthStr);
 
-					overlayWidth = int.Parse(timeoutStr);
+					overlayWidth = int.Parse(overlayWidthStr);
 				}
 				catch (Exception ex)
 				{
@@ -360,10 +360,10 @@ namespace AlohaSatelliteListener.DBAdapters
 				try
 				{
 					IDictionary<string, string> allValues = GetAllConfig();
-					string timeoutStr = "";
-					allValues.TryGetValue(OVERLAY_ID_WIDTH_CONFIG_KEY, out timeoutStr);
+					string overlayIdWidthStr = "";
+					allValues.TryGetValue(OVERLAY_ID_WIDTH_CONFIG_KEY, out overlayIdWidthStr);
 
-					overlayIdWidth = int.Parse(timeoutStr);
+					overlayIdWidth = int.Parse(overlayIdWidthStr);
 				}
 				catch (Exception ex)
 				{
@@ -381,10 +381,10 @@ namespace AlohaSatelliteListener.DBAdapters
 				try
 				{
 					IDictionary<string, string> allValues = GetAllConfig();
-					string timeoutStr = "";
-					allValues.TryGetValue(OVERLAY_SHOW_TENDER_NAME_CONFIG_KEY, out timeoutStr);
+					string showTenderNameStr = "";
+					allValues.TryGetValue(OVERLAY_SHOW_TENDER_NAME_CONFIG_KEY, out showTenderNameStr);
 
-					overlayShowTenderName = bool.Parse(timeoutStr);
+					overlayShowTenderName = bool.Parse(showTenderNameStr);
 				}
 				catch (Exception ex)
 				{
@@ -405,7 +405,7 @@ namespace AlohaSatelliteListener.DBAdapters
 			{
 				try
 				{
-					IDictionary<string, string> checks
+					IDictionary<string, string> configValues
 						= new Dictionary<string, string>();
 					string sql = "SELECT key, value from configuration;";
 					using(var reader = ExecuteReader(sql, new SQLiteParameter[0]))
@@ -415,12 +415,12 @@ namespace AlohaSatelliteListener.DBAdapters
 						{
 							// Add throws on a duplicate key, and GetString throws on a NULL cell;
 							// either one drops the whole load, so no keys are cached.
-							checks.Add(reader.GetString(0), reader.GetString(1));
+							configValues.Add(reader.GetString(0), reader.GetString(1));
 						}
 					}
 					// Assigned only after every row has been read, so a failure partway through
 					// never leaves a partially filled cache.
-					allConfig = checks;
+					allConfig = configValues;
 				}
 				catch (Exception ex)
 				{

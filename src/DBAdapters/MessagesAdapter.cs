@@ -14,13 +14,13 @@ namespace AlohaSatelliteListener.DBAdapters
         {
             // Rows come back oldest first by sent_at, so messages are shown in the order they were
             // sent.
-            const string unsafeCommandString = " SELECT id, employee_id, message " +
+            const string commandString = " SELECT id, employee_id, message " +
                 " FROM employee_notifications " +
                 " WHERE employee_id = @employee_id " +
                 " ORDER BY sent_at ASC;";
             List<EmployeeNotification> messages = new List<EmployeeNotification>();
             try {
-                using(var reader = ExecuteReader(unsafeCommandString, new SQLiteParameter("@employee_id", employeeId)))
+                using(var reader = ExecuteReader(commandString, new SQLiteParameter("@employee_id", employeeId)))
                 {
                     while(reader.Read())
                     {

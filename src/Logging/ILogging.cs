@@ -5,8 +5,8 @@ namespace AlohaSatelliteListener.Logging
     internal interface ILogging
     {
         /// <summary>
-        /// Receives the backend logs adapter and debug flag from the caller.
+        /// Receives the backend logs service and debug flag from the caller.
         /// </summary>
-        void SetUp(string sellemexDir, ILogsService logsAdapter, bool debug);
+        void SetUp(string sellemexDir, ILogsService logsService, bool debug);
     }
 }

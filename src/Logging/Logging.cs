@@ -86,13 +86,13 @@ namespace AlohaSatelliteListener.Logging
     /// </summary>
     class LogServiceAppender : AppenderSkeleton
     {
-        ILogsService logsAdapter;
+        ILogsService logsService;
 
         protected override bool RequiresLayout { get { return true; } }
 
-        internal LogServiceAppender(ILogsService logsAdapter) : base()
+        internal LogServiceAppender(ILogsService logsService) : base()
         {
-            this.logsAdapter = logsAdapter;
+            this.logsService = logsService;
         }
 
         protected override void Append(LoggingEvent loggingEvent)
@@ -101,7 +101,7 @@ namespace AlohaSatelliteListener.Logging
             base.Layout.Format(stringWriter, loggingEvent);
             ThreadPool.QueueUserWorkItem((_) =>
             {
-                logsAdapter.InsertLog(loggingEvent.Level.DisplayName, stringWriter.ToString());
+                logsService.InsertLog(loggingEvent.Level.DisplayName, stringWriter.ToString());
             });
         }
     }

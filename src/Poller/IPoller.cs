@@ -17,7 +17,7 @@ namespace AlohaSatelliteListener.Poller
 		/// <summary>
 		/// The payments service to use.
 		/// </summary>
-		IPaymentsService PaymentsAdapter { set; }
+		IPaymentsService PaymentsService { set; }
 
 		/// <summary>
 		/// Zero or more events to fire when payments are found.

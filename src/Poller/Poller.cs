@@ -17,7 +17,7 @@ namespace AlohaSatelliteListener.Poller
 
         #region PollSubscribers
 
-        public IPaymentsService PaymentsAdapter { private get; set; }
+        public IPaymentsService PaymentsService { private get; set; }
         event EventHandler<PaymentsPolledArgs> PaymentsPolled;
         public IEnumerable<EventHandler<PaymentsPolledArgs>> PaymentsPolledHandlers
         {
@@ -36,11 +36,11 @@ namespace AlohaSatelliteListener.Poller
             var payments = new List<Payment>();
             try
             {
-                if (PaymentsAdapter == null)
+                if (PaymentsService == null)
                 {
-                    throw new Exception("Poller used before setting PaymentsAdapter.");
+                    throw new Exception("Poller used before setting PaymentsService.");
                 }
-                payments = PaymentsAdapter.GetPayments(Constants.MyTermId);
+                payments = PaymentsService.GetPayments(Constants.MyTermId);
                 PaymentsPolled?.Invoke(this, new PaymentsPolledArgs { Payments = payments });
             } catch (Exception ex)
             {

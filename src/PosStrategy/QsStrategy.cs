@@ -14,7 +14,7 @@ namespace AlohaSatelliteListener.PosStrategy {
     internal abstract class BaseStrategy
     {
         protected IIberClientsFactory clients;
-        protected IPaymentsService paymentsAdapter;
+        protected IPaymentsService paymentsService;
         private ILog logger = LogManager.GetLogger(typeof(BaseStrategy));
 
         /// <summary>
@@ -23,10 +23,10 @@ namespace AlohaSatelliteListener.PosStrategy {
         /// </summary>
         protected HashSet<int> lockedTables = new HashSet<int>();
 
-        internal BaseStrategy(IIberClientsFactory clients, IPaymentsService paymentsAdapter)
+        internal BaseStrategy(IIberClientsFactory clients, IPaymentsService paymentsService)
         {
             this.clients = clients;
-            this.paymentsAdapter = paymentsAdapter;
+            this.paymentsService = paymentsService;
         }
 
         // QS is not lenient when we call close-check on locked table, must lock/unlock around calls.
@@ -83,11 +83,11 @@ namespace AlohaSatelliteListener.PosStrategy {
                     // The stored record must point at the new Aloha payment id. If both attempts
                     // fail, the new payment is deleted so no untracked payment stays on the check,
                     // and the error is rethrown.
-                    paymentsAdapter.UpdatePaymentId(pmt.Key, newPaymentID);
+                    paymentsService.UpdatePaymentId(pmt.Key, newPaymentID);
                 } catch {
                     logger.DebugFormat("Retry updating paymentId to {0} for {1}", newPaymentID, pmt);
                     try {
-                        paymentsAdapter.UpdatePaymentId(pmt.Key, newPaymentID);
+                        paymentsService.UpdatePaymentId(pmt.Key, newPaymentID);
                     } catch {
                         logger.ErrorFormat("Unable to update paymentId {0}. Cannot complete payment, deleting from check {1}", newPaymentID, pmt);
                         clients.IberFuncs<IIberFuncs4>().DeletePayment(Constants.MyTermId, pmt.CheckId, newPaymentID);
@@ -127,7 +127,7 @@ namespace AlohaSatelliteListener.PosStrategy {
     {
         private ILog logger = LogManager.GetLogger(typeof(QsStrategy));
 
-        internal QsStrategy(IIberClientsFactory clients, IPaymentsService paymentsAdapter) : base(clients, paymentsAdapter) {}
+        internal QsStrategy(IIberClientsFactory clients, IPaymentsService paymentsService) : base(clients, paymentsService) {}
 
         // QS thinks CloseCheck and CloseTable after UnlockTable are unlock/lock requests; don't let it.
         public void CloseCheckAndTable(Payment pmt, int tableID)

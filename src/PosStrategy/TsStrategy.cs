@@ -13,7 +13,7 @@ namespace AlohaSatelliteListener.PosStrategy
     {
         ILog logger = LogManager.GetLogger(typeof(TsStrategy));
 
-        internal TsStrategy(IIberClientsFactory clients, IPaymentsService paymentsAdapter) : base(clients, paymentsAdapter) { }
+        internal TsStrategy(IIberClientsFactory clients, IPaymentsService paymentsService) : base(clients, paymentsService) { }
 
         public void CloseCheckAndTable(Payment pmt, int tableID)
         {
