@@ -97,7 +97,7 @@ namespace AlohaSatelliteListener
             // strategy stays null when IIberFuncs11 is unavailable. InitializeIntegration then
             // fails its strategy check, which keeps payments disabled.
             var iFuncs = clients.IberFuncs<IIberFuncs11>();
-            strategy = iFuncs == null ? null : !iFuncs.IsTableService() ? (IPosStrategy)new QsStrategy(clients, paymentsService) : (IPosStrategy)new TsStrategy(clients, paymentsService);
+            strategy = iFuncs == null ? null : !iFuncs.IsTableService() ? new QsStrategy(clients, paymentsService) : new TsStrategy(clients, paymentsService);
             logging.SetUp(Path.Combine(Constants.SystemTempDir(), "pa"), logsService, true);
         }
 

@@ -565,7 +565,6 @@ namespace AlohaSatelliteListener
                 printTypePayment.TenderId = NewPayment.TenderId;
             }
 
-            processedPayment = null;
             PrintPayment = true;
             processedPayment = null;
             printPaymentInProgress = null;

@@ -39,7 +39,7 @@ namespace AlohaSatelliteListener.DBAdapters
 
         protected void TraceEventHandler(object sender, System.Data.SQLite.TraceEventArgs args)
         {
-            logger.Debug(args.Statement.ToString());
+            logger.Debug(args.Statement);
         }
 
         protected string ConnectionString

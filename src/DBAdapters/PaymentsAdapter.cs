@@ -140,7 +140,7 @@ namespace AlohaSatelliteListener.DBAdapters
             // With no message, error_message is left as it was rather than cleared.
             if (Message != null)
             {
-                errorMsgUpdateString = (Message != null) ? ", error_message=@error_message" : "";
+                errorMsgUpdateString = ", error_message=@error_message";
                 queryParams.Add(new SQLiteParameter("@error_message", Message));
             }
             ExecuteNonQuery(commandString + errorMsgUpdateString + queryConstraintString, queryParams.ToArray());

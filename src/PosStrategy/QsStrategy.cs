@@ -60,10 +60,9 @@ namespace AlohaSatelliteListener.PosStrategy {
                 logger.DebugFormat("Adjusting payment on terminal to {0}", pmt);
                 clients.IberFuncs<IIberFuncs4>().AdjustPayment(pmt.TermId, pmt.CheckId, pmt.PaymentId, approvedAmount, approvedTip);
             } else {
-                int newPaymentID = 0;
                 logger.DebugFormat("Payment approved with new tenderId, originally {0}. Adding new {1}", tenderId, pmt);
                 // Unlike the adjust branch, this uses this terminal's id, not pmt.TermId.
-                newPaymentID = clients.IberFuncs<IIberFuncs>().ApplyPayment(Constants.MyTermId, pmt.CheckId, pmt.TenderId, approvedAmount, approvedTip, null, null, null, null);
+                int newPaymentID = clients.IberFuncs<IIberFuncs>().ApplyPayment(Constants.MyTermId, pmt.CheckId, pmt.TenderId, approvedAmount, approvedTip, null, null, null, null);
                 int oldPaymentID = iberPayment.GetLongVal("ID");
                 logger.DebugFormat("Deleting old payment {0}, replaced by {1}", oldPaymentID, pmt);
                 // One retry. If the delete still fails, the old payment stays on the check next to
@@ -191,9 +190,7 @@ namespace AlohaSatelliteListener.PosStrategy {
         private int getCurrentTableId(IIberDepot IberDepotClient)
         {
             // Takes the first local-state record. First throws if the enumeration is empty.
-            IberObject localState = IberDepotClient.GetEnum(Constants.ALOHA_INTERNAL_LOCALSTATE).First();
-            int tableId = localState.GetLongVal("CURRENT_TABLE_ID");
-            return tableId;
+            return IberDepotClient.GetEnum(Constants.ALOHA_INTERNAL_LOCALSTATE).First().GetLongVal("CURRENT_TABLE_ID");
         }
     }
 }

@@ -28,7 +28,7 @@ namespace AlohaSatelliteListener.PosStrategy
                 // Close table if appropriate
                 try
                 {
-                    var checks = ((IberObject)clients.IberDepot().FindObjectFromId(Constants.ALOHA_INTERNAL_TABLES, tableID).First()).GetEnum(Constants.ALOHA_INTERNAL_TABLES_CHECKS);
+                    var checks = clients.IberDepot().FindObjectFromId(Constants.ALOHA_INTERNAL_TABLES, tableID).First().GetEnum(Constants.ALOHA_INTERNAL_TABLES_CHECKS);
                     logger.DebugFormat("Table {0} still has {1} checks open. Not closing table.", tableID, checks.Count);
                 }
                 catch (COMException exc)
@@ -60,7 +60,7 @@ namespace AlohaSatelliteListener.PosStrategy
             else
             {
                 logger.DebugFormat("Locking check {0} with `BeginGetCheck`", pmt.CheckId);
-                clients.IberFuncs<IIberFuncs12>().BeginGetCheck(Constants.MyTermId, (int)pmt.CheckId);
+                clients.IberFuncs<IIberFuncs12>().BeginGetCheck(Constants.MyTermId, pmt.CheckId);
 
                 // Return a Disposable that unlocks the check.
                 return new Disposable(() =>
@@ -95,7 +95,7 @@ namespace AlohaSatelliteListener.PosStrategy
                     if (funcs != null)
                     {
                         logger.DebugFormat("SwitchAndDisplayFOHScreen to check {0}", CheckId);
-                        funcs.SwitchAndDisplayFOHScreen(Constants.MyTermId, (int)CheckId, 0);
+                        funcs.SwitchAndDisplayFOHScreen(Constants.MyTermId, CheckId, 0);
                     } else
                     {
                         logger.Debug("Unable to SwitchAndDisplayFOHScreen: No support for IIberFuncs22.");

@@ -127,7 +127,7 @@ namespace AlohaSatelliteListener.Clients.TerminalApi
         }
         public void DeleteMessage(int employeeId, string messageId)
         {
-            var target = String.Format("terminals/employees/{0}/notifications/{1}", employeeId.ToString(), messageId.ToString());
+            var target = String.Format("terminals/employees/{0}/notifications/{1}", employeeId.ToString(), messageId);
             Delete(target);
         }
 
@@ -205,8 +205,7 @@ namespace AlohaSatelliteListener.Clients.TerminalApi
 
         internal ResponseT Deserialize<ResponseT>(string responseString) where ResponseT : class
         {
-            var response = JsonConvert.DeserializeObject<ResponseT>(responseString);
-            return response;
+            return JsonConvert.DeserializeObject<ResponseT>(responseString);
         }
 
         internal ResponseT DeserializeEmbedded<ResponseT>(string responseString) where ResponseT : class
