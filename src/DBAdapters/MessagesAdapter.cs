@@ -56,9 +56,9 @@ namespace AlohaSatelliteListener.DBAdapters
                 string commandString = "DELETE FROM employee_notifications WHERE id in (" + string.Join(",", paramsPlaceholders.ToArray()) + ")";
                 this.ExecuteNonQuery(commandString, sqlParams.ToArray());
             }
-            catch(Exception exx)
+            catch(Exception exception)
             {
-                logger.Error($"Exception in MessagesAdapter.DeleteDisplayedMessages", exx);
+                logger.Error($"Exception in MessagesAdapter.DeleteDisplayedMessages", exception);
             }
         }
     }
