@@ -184,10 +184,10 @@ namespace AlohaSatelliteListener
                 payment = null;
                 if (checkOpen)
                 {
-                    checkBalance = Payment.ConvertDoubleValueToOmnivore(
+                    checkBalance = Payment.ConvertDoubleValueToSellemex(
                             clients.IberFuncs<IIberFuncs>().GetCheckBalance(Constants.MyTermId, pmt.CheckId)
                     );
-                    // Both sides are in the backend's unit after ConvertDoubleValueToOmnivore. The
+                    // Both sides are in the backend's unit after ConvertDoubleValueToSellemex. The
                     // approved amount must fit inside what is still owed, or applying it would
                     // overpay the check.
                     enoughBalance = pmt.ApprovedAmount <= checkBalance;
@@ -1094,8 +1094,8 @@ namespace AlohaSatelliteListener
                     }
                     else if (!previousPaymentSucceeded)
                     {
-                        var amount = Payment.ConvertDoubleValueToOmnivore(pmt.GetDoubleVal("AMOUNT"));
-                        var tip = Payment.ConvertDoubleValueToOmnivore(pmt.GetDoubleVal("TIP"));
+                        var amount = Payment.ConvertDoubleValueToSellemex(pmt.GetDoubleVal("AMOUNT"));
+                        var tip = Payment.ConvertDoubleValueToSellemex(pmt.GetDoubleVal("TIP"));
                         previousPaymentSucceeded = amount + tip == 0;
                     }
                 }
@@ -1117,8 +1117,8 @@ namespace AlohaSatelliteListener
                     TermId = Constants.MyTermId,
                     EmployeeId = employeeId,
                     TenderId = tenderId,
-                    RequestedAmount = Payment.ConvertDoubleValueToOmnivore(pmtAmount),
-                    RequestedTip = Payment.ConvertDoubleValueToOmnivore(pmtTip),
+                    RequestedAmount = Payment.ConvertDoubleValueToSellemex(pmtAmount),
+                    RequestedTip = Payment.ConvertDoubleValueToSellemex(pmtTip),
                     Status = Payment.PmtStatus.NEW,
                     CreatedAt = DateTime.Now,
                     ModifiedAt = DateTime.Now,

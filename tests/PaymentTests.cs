@@ -201,8 +201,8 @@ namespace AlohaSatelliteListener.Tests
         [Fact]
         public void CentsConvertBothWays()
         {
-            Assert.Equal(1250, ConvertDoubleValueToOmnivore(12.50));
-            Assert.Equal(30, ConvertDoubleValueToOmnivore(0.1 + 0.2));
+            Assert.Equal(1250, ConvertDoubleValueToSellemex(12.50));
+            Assert.Equal(30, ConvertDoubleValueToSellemex(0.1 + 0.2));
             Assert.Equal(12.5, ConvertIntValueToAloha(1250));
             Assert.Equal(0.07, ConvertIntValueToAloha(7));
         }

@@ -65,7 +65,7 @@ namespace AlohaSatelliteListener.Models
         /// <summary>
         /// Converts a double value in dollars to an int value in pennies
         /// </summary>
-        internal static int ConvertDoubleValueToOmnivore(double value)
+        internal static int ConvertDoubleValueToSellemex(double value)
         {
             return Convert.ToInt32(value * 100);
         }
